@@ -2,7 +2,6 @@ using System;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using System.Drawing;
-using Microsoft.Xna.Framework.Design;
 using System.ComponentModel;
 using System.Drawing.Design;
 
@@ -135,7 +134,7 @@ namespace WC3d
         #region Static Methods
         public static System.Drawing.Image GetWaterImage()
         {
-            return Image.FromFile("Content\\Water.png");
+            return Image.FromFile(System.IO.Path.Combine("Content", "Water.png"));
         }
         #endregion
     }

@@ -3,7 +3,6 @@ using System.Collections.Generic;
 using Microsoft.Xna.Framework.Graphics;
 using Microsoft.Xna.Framework;
 using System.Drawing;
-using Microsoft.Xna.Framework.Design;
 using System.ComponentModel;
 using System.Drawing.Design;
 

@@ -76,6 +76,8 @@ namespace WC3d
 			aSettings.Visible = Visible;
 			aSettings.linesColor = linesColor;
 			aSettings.fontColor = FontColor;
+			aSettings.depthAxisCaption = depthAxisCaption;
+			aSettings.diameterAxisCaption = diameterAxisCaption;
 		}
 
 		public override string ToString() {

@@ -9,7 +9,6 @@ using System.Windows.Forms;
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Content;
 using Microsoft.Xna.Framework.Graphics;
-using Microsoft.Xna.Framework.Graphics.PackedVector;
 
 namespace WC3d
 {
@@ -463,6 +462,7 @@ namespace WC3d
 
         protected override void OnResize(System.EventArgs e)
         {
+            if (graphicsDevice == null) return;
             if (DeviceResetting != null) DeviceResetting(this, EventArgs.Empty);
 
             presentParams.BackBufferWidth = Math.Max(1, this.ClientSize.Width);
@@ -664,7 +664,7 @@ namespace WC3d
                         Vector3 p1 = this.graphicsDevice.Viewport.Project(new Vector3(this.Grid.Width / 2 / grid.scaleFactor, 0.5f, 0), basicEffect.Projection, View, basicEffect.World);
                         Vector3 p2 = this.graphicsDevice.Viewport.Project(new Vector3(-this.Grid.Width / 2 / grid.scaleFactor, 0.5f, 0), basicEffect.Projection, View, basicEffect.World);
                         this.rotationAroundY += 180 * (initialMouseLocation.X - e.Location.X) / (-(p1.X - p2.X));
-                        basicEffect.View = this.GetViewMatrix (this.rotationAroundY + 180 * (initialMouseLocation.X - e.Location.X) / (-(p1.X - p2.X)), this.scale);
+                        basicEffect.View = this.GetViewMatrix (this.rotationAroundY, this.scale);
                         initialMouseLocation = e.Location;
                     } 
                     else if (_Settings.Tool == TransfotmationTool.move)
