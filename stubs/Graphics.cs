@@ -252,26 +252,12 @@ namespace Microsoft.Xna.Framework.Graphics
 	public struct VertexElement
 	{
 		public VertexElement(short stream, short offset, VertexElementFormat elementFormat, VertexElementMethod elementMethod,
-			VertexElementUsage elementUsage, byte usageIndex) : this()
-		{
-			Offset = offset;
-			VertexElementFormat = elementFormat;
-			VertexElementUsage = elementUsage;
-		}
-
-		public short Offset { get; private set; }
-		public VertexElementFormat VertexElementFormat { get; private set; }
-		public VertexElementUsage VertexElementUsage { get; private set; }
+			VertexElementUsage elementUsage, byte usageIndex) { }
 	}
 
 	public class VertexDeclaration
 	{
-		public VertexDeclaration(GraphicsDevice graphicsDevice, VertexElement[] elements)
-		{
-			Elements = elements;
-		}
-
-		public VertexElement[] Elements { get; private set; }
+		public VertexDeclaration(GraphicsDevice graphicsDevice, VertexElement[] elements) { }
 	}
 
 	public struct VertexPositionColor
