@@ -7,7 +7,7 @@ using System.Drawing.Design;
 
 namespace WC3d
 {
-    public class Lithology
+    public class Lithology : IDisposable
     {
         #region Private Fields
         private Texture2D image;
@@ -129,6 +129,10 @@ namespace WC3d
 			{
 				aSpriteBatch.End();
 			}            
+        }
+        public void Dispose()
+        {
+            image.Dispose();
         }
         #endregion
         #region Static Methods

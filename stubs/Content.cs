@@ -1,6 +1,7 @@
 // Stand-in for XNA Framework 3.1 content: loads a SpriteFont from the font description
 // (.spritefont: FontName, Size) that the asset names, as System.Drawing measures it.
 using System;
+using System.Collections.Generic;
 using System.Drawing;
 using System.IO;
 using System.Xml;
@@ -8,8 +9,10 @@ using Microsoft.Xna.Framework.Graphics;
 
 namespace Microsoft.Xna.Framework.Content
 {
-	public class ContentManager
+	public class ContentManager : IDisposable
 	{
+		private readonly List<Font> fonts = new List<Font>();
+
 		public ContentManager(IServiceProvider serviceProvider) { }
 
 		/// <summary>Loads an asset, named from the program's folder, with either kind of path separator.</summary>
@@ -23,7 +26,15 @@ namespace Microsoft.Xna.Framework.Content
 			lDocument.Load(lPath);
 			Font lFont = new Font(lDocument.SelectSingleNode("//FontName").InnerText,
 				float.Parse(lDocument.SelectSingleNode("//Size").InnerText, System.Globalization.CultureInfo.InvariantCulture));
+			fonts.Add(lFont);
 			return (T)(object)new SpriteFont(lFont);
+		}
+
+		/// <summary>Unloads what was loaded: releases the fonts.</summary>
+		public void Dispose()
+		{
+			foreach (Font lFont in fonts)
+				lFont.Dispose();
 		}
 	}
 }

@@ -88,7 +88,7 @@ namespace Microsoft.Xna.Framework.Graphics
 	public enum FillMode { Solid }
 	public enum CullMode { CullCounterClockwiseFace }
 	public enum CompareFunction { LessEqual }
-	public enum BlendFunction { Max }
+	public enum BlendFunction { Add, Max }
 	public enum Blend { SourceAlpha, InverseSourceAlpha }
 	public enum TextureAddressMode { Wrap }
 	public enum VertexElementFormat { Vector2, Vector3, Color }
@@ -219,7 +219,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		public EffectPass[] Passes { get; } = { new EffectPass() };
 	}
 
-	public class BasicEffect
+	public class BasicEffect : IDisposable
 	{
 		public BasicEffect(GraphicsDevice device, EffectPool effectPool)
 		{
@@ -239,6 +239,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		public bool PreferPerPixelLighting { get; set; }
 		public Texture2D Texture { get; set; }
 		public bool TextureEnabled { get; set; }
+		public bool IsDisposed { get; private set; }
 
 		public void EnableDefaultLighting()
 		{
@@ -247,6 +248,11 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public void Begin() { }
 		public void End() { }
+
+		public void Dispose()
+		{
+			IsDisposed = true;
+		}
 	}
 
 	public struct VertexElement
@@ -320,7 +326,7 @@ namespace Microsoft.Xna.Framework.Graphics
 		}
 	}
 
-	public class SpriteBatch
+	public class SpriteBatch : IDisposable
 	{
 		public SpriteBatch(GraphicsDevice graphicsDevice)
 		{
@@ -336,9 +342,11 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public void DrawString(SpriteFont spriteFont, string text, Vector2 position, Color color, float rotation,
 			Vector2 origin, float scale, SpriteEffects effects, float layerDepth) { }
+
+		public void Dispose() { }
 	}
 
-	public class Texture2D
+	public class Texture2D : IDisposable
 	{
 		internal Texture2D(int aWidth, int aHeight)
 		{
@@ -348,15 +356,21 @@ namespace Microsoft.Xna.Framework.Graphics
 
 		public int Width { get; private set; }
 		public int Height { get; private set; }
+		public bool IsDisposed { get; private set; }
 
 		public static Texture2D FromFile(GraphicsDevice graphicsDevice, Stream textureStream)
 		{
 			using (Image lImage = Image.FromStream(textureStream))
 				return new Texture2D(lImage.Width, lImage.Height);
 		}
+
+		public void Dispose()
+		{
+			IsDisposed = true;
+		}
 	}
 
-	public class ResolveTexture2D : Texture2D, IDisposable
+	public class ResolveTexture2D : Texture2D
 	{
 		internal Color color;
 
@@ -374,7 +388,5 @@ namespace Microsoft.Xna.Framework.Graphics
 				lBitmap.Save(filename, lFormats[(int)format]);
 			}
 		}
-
-		public void Dispose() { }
 	}
 }

@@ -43,7 +43,7 @@ namespace WC3d
 			if (Color.A < 255)
 			{
 				RenderState.AlphaBlendEnable = true;
-				RenderState.AlphaBlendOperation = BlendFunction.Max;
+				RenderState.AlphaBlendOperation = BlendFunction.Add;
 				RenderState.SourceBlend = Blend.SourceAlpha;
 				RenderState.DestinationBlend = Blend.InverseSourceAlpha;
 				RenderState.SeparateAlphaBlendEnabled = false;

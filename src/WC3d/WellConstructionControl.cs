@@ -315,13 +315,19 @@ namespace WC3d
 
         protected override void Dispose(bool disposing)
         {
-            if (disposing)
+            if (disposing && graphicsDevice != null)
             {
                 if (DeviceDisposing != null)
                     DeviceDisposing(this, EventArgs.Empty) ;
+                basicEffect.Dispose();
+                spriteBatch.Dispose();
+                contentManager.Dispose();
+                foreach (Lithology lithology in lithologies)
+                    lithology.Dispose();
                 graphicsDevice.Dispose();
             }
             graphicsDevice = null;
+            base.Dispose(disposing);
         }
 
         public Settings _Settings
@@ -586,7 +592,6 @@ namespace WC3d
             redraw = true;
             maxOD = 0;
             bottom = 0;
-            this.JoinOpenHoles();
             foreach (CustomPrimitive elem in this.elements)
             {
                 if (elem is Pipe)
@@ -604,6 +609,7 @@ namespace WC3d
             if (maxOD != 0 && bottom != 0)
                 ratio = 1.0f/(float)(Math.Log(bottom / maxOD * this.DiameterToDepthConversionFactor, 1.8) * maxOD *
                 this.DiameterToDepthConversionFactor / bottom);
+            this.JoinOpenHoles();
             
             basicEffect.World = Matrix.Identity * Matrix.CreateScale(ratio, 1, ratio);
             

@@ -26,6 +26,14 @@ namespace WC3d.Tests
                 control.ContextMenuStrip.Items.Cast<ToolStripItem>().Select(aItem => aItem.Text));
             Assert.True(MenuItem("Rotation").Checked);
             Assert.False(MenuItem("Moving").Checked);
+
+            control.AddLithology(new Bitmap(3, 5), 100, 300, "Sand");
+            Texture2D lSand = Field<Texture2D>(Field<System.Collections.IList>(control, "lithologies")[0], "image");
+            control.Dispose();
+            Assert.True(control.IsDisposed);
+            Assert.True(Effect.IsDisposed);
+            Assert.True(lSand.IsDisposed);
+            control.Dispose();
         }
 
         [Fact]
@@ -55,6 +63,7 @@ namespace WC3d.Tests
 
             Assert.Equal(2, lJoins.Length);
             Assert.Equal(new[] { 216f, 152f, 1600f }, new[] { lJoins[0].OD, lJoins[0].ID, lJoins[0].Top });
+            Assert.Equal(1600f + (152f - 140f) * Field<float>(control, "ratio"), lJoins[0].Bottom, 3);
             Assert.Equal(new[] { 152f, 0f, 2200f, 2200.5f }, new[] { lJoins[1].OD, lJoins[1].ID, lJoins[1].Top, lJoins[1].Bottom });
             Assert.All(lJoins, aJoin => Assert.Equal(SectionType.OpenHole, aJoin.SectionType));
         }
@@ -195,6 +204,7 @@ namespace WC3d.Tests
                 lEdited.PipeSettings._Color = System.Drawing.Color.Red;
                 lEdited.PipeSettings.ShowCaptions = false;
                 lEdited.GridSettings.DepthAxisCaption = "TVD ([DepthMU])";
+                lEdited.CasingSettings.Transparency = 50;
                 ((Button)Find(aDialog, "OK")).PerformClick();
             });
 
@@ -204,6 +214,7 @@ namespace WC3d.Tests
             Assert.Equal(new Microsoft.Xna.Framework.Graphics.Color(255, 0, 0, 255), lPipes[4].Color);
             Assert.Equal(Vector2.Zero, lPipes[4].GetCaptionSize(control.Grid.Font, 1000, "[Name]"));
             Assert.Equal("TVD (m)", control.Grid.DepthAxis.Caption);
+            Assert.Equal(BlendFunction.Add, control.GraphicsDevice.RenderState.AlphaBlendOperation);
             WellConstructionControl lNext;
             NewForm(out lNext);
             Assert.Equal(90f, lNext._Settings.PipeSettings.DisplayAngle);
