@@ -186,9 +186,9 @@ namespace WC3d
 
         private void ReadSettings()
         {
-            Settings settings = WC3d.Properties.Settings.Default.WCSetting;
-            if (settings != null)
-                settings.AssignTo(this._Settings);
+            Settings lSettings = WC3d.Properties.Settings.Default.WCSetting;
+            if (lSettings != null)
+                lSettings.AssignTo(this._Settings);
             this.scale = this._Settings.InitialViewScale;
             this.rotationAroundY = this._Settings.InitialViewAngle;
         }
@@ -207,15 +207,13 @@ namespace WC3d
             lSubItem.CheckedChanged += new EventHandler(this.Transformation_CheckedChanged);
             lSubItem.Tag = TransfotmationTool.rotate;
             lSubItem.CheckOnClick = true;
-            ToolStripMenuItem tmp = lSubItem;
-            subItems.DropDownItems.Add(tmp);
+            subItems.DropDownItems.Add(lSubItem);
             lSubItem = new ToolStripMenuItem("Moving");
             lSubItem.Checked = this._Settings.Tool == TransfotmationTool.move;
             lSubItem.CheckedChanged += new EventHandler(this.Transformation_CheckedChanged);
             lSubItem.Tag = TransfotmationTool.move;
             lSubItem.CheckOnClick = true;
-            tmp = lSubItem;
-            subItems.DropDownItems.Add(tmp);
+            subItems.DropDownItems.Add(lSubItem);
             
             subItems = new System.Windows.Forms.ToolStripMenuItem("Settings...");
             subItems.ToolTipText = "Calling form of format settings";
@@ -284,7 +282,7 @@ namespace WC3d
             this.rotationAroundY = this.settings.InitialViewAngle;
             this.scale = this.settings.InitialViewScale;
             basicEffect.View = GetInitialViewMatrix() ;
-            basicEffect.Projection = basicEffect.Projection = Microsoft.Xna.Framework.Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(90), 
+            basicEffect.Projection = Microsoft.Xna.Framework.Matrix.CreatePerspectiveFieldOfView(MathHelper.ToRadians(90), 
                 this.graphicsDevice.Viewport.AspectRatio, 0.1f, 20000.0f) ;
 
             this.Refresh() ;
@@ -305,9 +303,9 @@ namespace WC3d
             if (!item.Checked)
                 return;
             this._Settings.Tool = (TransfotmationTool)item.Tag;
-            foreach (System.Windows.Forms.ToolStripMenuItem ltem in ((System.Windows.Forms.ToolStripMenuItem)this.menuStrip.Items["miTransformation"]).DropDownItems)
+            foreach (System.Windows.Forms.ToolStripMenuItem lItem in ((System.Windows.Forms.ToolStripMenuItem)this.menuStrip.Items["miTransformation"]).DropDownItems)
             {
-                if (ltem != item) ltem.Checked = false;
+                if (lItem != item) lItem.Checked = false;
             }
             WC3d.Properties.Settings.Default.WCSetting = this.settings;
             WC3d.Properties.Settings.Default.Save();
@@ -357,7 +355,6 @@ namespace WC3d
 
             if (DeviceCreated != null) DeviceCreated(this, EventArgs.Empty);
 
-            float aspectRatio = (float)graphicsDevice.Viewport.Width / (float)graphicsDevice.Viewport.Height;
             basicEffect = new BasicEffect(graphicsDevice, null);
             basicEffect.EnableDefaultLighting();
             basicEffect.PreferPerPixelLighting = true;
@@ -404,8 +401,8 @@ namespace WC3d
             if (cnt > 0)
             {
                 maxHeight *= 1.01f;
-                float scale = Math.Min(1, (rightBottom.Y - leftTop.Y) / (maxHeight * cnt));
-                if (scale <= 0) return;
+                float lScale = Math.Min(1, (rightBottom.Y - leftTop.Y) / (maxHeight * cnt));
+                if (lScale <= 0) return;
 
                 int k = 0;
                 foreach (CustomPrimitive elem in this.elements)
@@ -418,7 +415,7 @@ namespace WC3d
                         if (elem.DrawCaption(basicEffect, spriteBatch, grid.Font, new Vector2(
                             Math.Min(leftTop.X, rightBottom.X),
                             leftTop.Y + ShiftValue),
-                            scale, aLeft)) k++;
+                            lScale, aLeft)) k++;
                     }
                 }
             }
