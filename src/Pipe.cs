@@ -13,7 +13,7 @@ namespace WC3d
 		#region Private Fields
 		private PipeSettings settings;
 
-		private const int lSegments = 60;
+		private const int segments = 60;
 		private float scaleFactor;
 		private float od;
 		private float id;
@@ -86,35 +86,34 @@ namespace WC3d
 			aBottom /= scaleFactor;
 			List<VertexPositionNormal> lStore = new List<VertexPositionNormal>();
 			List<Int16> indexes = new List<Int16>();
-			float lAngle = aDisplayedAngle;
-			for (Int16 i = 0; i <= lSegments; i++)
+			for (Int16 i = 0; i <= segments; i++)
 			{
-				float lRadians = (360 - lAngle) / 2 + lAngle / lSegments * i;
+				float lRadians = (360 - aDisplayedAngle) / 2 + aDisplayedAngle / segments * i;
 				lStore.Add(CreateVertex(-aOD * (float)Math.Sin(MathHelper.ToRadians(lRadians)), -aBottom, -aOD * (float)Math.Cos(MathHelper.ToRadians(lRadians))));
 				lStore.Add(CreateVertex(-aID * (float)Math.Sin(MathHelper.ToRadians(lRadians)), -aBottom, -aID * (float)Math.Cos(MathHelper.ToRadians(lRadians))));
 				lStore.Add(CreateVertex(-aOD * (float)Math.Sin(MathHelper.ToRadians(lRadians)), -aTop, -aOD * (float)Math.Cos(MathHelper.ToRadians(lRadians))));
 				lStore.Add(CreateVertex(-aID * (float)Math.Sin(MathHelper.ToRadians(lRadians)), -aTop, -aID * (float)Math.Cos(MathHelper.ToRadians(lRadians))));
 				indexes.Add((Int16)(i * 4 + 2));
-				if (i == lSegments)
+				if (i == segments)
 				{
-					if (lAngle == 360)
+					if (aDisplayedAngle == 360)
 					{
 						indexes.Add(2);
 						indexes.Add(0);
 					}
 					else
 					{
-						indexes.Add(Convert.ToInt16(i * 4 + 1));
+						indexes.Add((Int16)(i * 4 + 1));
 						indexes.Add((Int16)(i * 4));
 						indexes.Add((Int16)(i * 4 + 2));
 						indexes.Add((Int16)(i * 4 + 3));
 						indexes.Add((Int16)(i * 4 + 1));
-						indexes.Add((Int16)(2));
-						indexes.Add((Int16)0);
-						indexes.Add((Int16)1);
-						indexes.Add((Int16)(2));
-						indexes.Add((Int16)(1));
-						indexes.Add((Int16)3);
+						indexes.Add(2);
+						indexes.Add(0);
+						indexes.Add(1);
+						indexes.Add(2);
+						indexes.Add(1);
+						indexes.Add(3);
 					}
 				}
 				else
@@ -124,11 +123,11 @@ namespace WC3d
 				}
 				indexes.Add((Int16)(i * 4));
 				indexes.Add((Int16)(i * 4 + 2));
-				if (i == lSegments)
+				if (i == segments)
 				{
-					if (lAngle == 360)
+					if (aDisplayedAngle == 360)
 					{
-						indexes.Add((Int16)0);
+						indexes.Add(0);
 					}
 				}
 				else
@@ -136,13 +135,13 @@ namespace WC3d
 					indexes.Add((Int16)(i * 4 + 4));
 					
 				}
-				if (i == lSegments)
+				if (i == segments)
 				{
-					if (lAngle == 360)
+					if (aDisplayedAngle == 360)
 					{
 						indexes.Add((Int16)(i * 4 + 3));
-						indexes.Add((Int16)(1));
-						indexes.Add((Int16)3);
+						indexes.Add(1);
+						indexes.Add(3);
 					} 
 				}
 				else
@@ -151,13 +150,13 @@ namespace WC3d
 					indexes.Add((Int16)(i * 4 + 5));
 					indexes.Add((Int16)(i * 4 + 7));
 				}
-				if (i == lSegments)
+				if (i == segments)
 				{
-					if (lAngle == 360)
+					if (aDisplayedAngle == 360)
 					{
 						indexes.Add((Int16)(i * 4 + 3));
 						indexes.Add((Int16)(i * 4 + 1));
-						indexes.Add((Int16)(1));
+						indexes.Add(1);
 					}
 				}
 				else
@@ -166,13 +165,13 @@ namespace WC3d
 					indexes.Add((Int16)(i * 4 + 1));
 					indexes.Add((Int16)(i * 4 + 5));
 				}
-				if (i == lSegments)
+				if (i == segments)
 				{
-					if (lAngle == 360)
+					if (aDisplayedAngle == 360)
 					{
 						indexes.Add((Int16)(i * 4 + 3));
-						indexes.Add((Int16)3);
-						indexes.Add((Int16)2);
+						indexes.Add(3);
+						indexes.Add(2);
 					}
 				}
 				else
@@ -181,11 +180,11 @@ namespace WC3d
 					indexes.Add((Int16)(i * 4 + 7));
 					indexes.Add((Int16)(i * 4 + 6));
 				}
-				if (i == lSegments)
+				if (i == segments)
 				{
-					if (lAngle == 360)
+					if (aDisplayedAngle == 360)
 					{
-						indexes.Add((Int16)2);
+						indexes.Add(2);
 						indexes.Add((Int16)(i * 4 + 2));
 						indexes.Add((Int16)(i * 4 + 3));
 					} 
@@ -196,13 +195,13 @@ namespace WC3d
 					indexes.Add((Int16)(i * 4 + 2));
 					indexes.Add((Int16)(i * 4 + 3));
 				}
-				if (i == lSegments)
+				if (i == segments)
 				{
-					if (lAngle == 360)
+					if (aDisplayedAngle == 360)
 					{
 						indexes.Add((Int16)(i * 4 + 1));
 						indexes.Add((Int16)(i * 4));
-						indexes.Add((Int16)(0));
+						indexes.Add(0);
 					}
 				}
 				else
@@ -211,12 +210,12 @@ namespace WC3d
 					indexes.Add((Int16)(i * 4));
 					indexes.Add((Int16)(i * 4 + 4));
 				}
-				if (i == lSegments)
+				if (i == segments)
 				{
-					if (lAngle == 360)
+					if (aDisplayedAngle == 360)
 					{
-						indexes.Add((Int16)(0));
-						indexes.Add((Int16)(1));
+						indexes.Add(0);
+						indexes.Add(1);
 						indexes.Add((Int16)(i * 4 + 1));
 					} 
 				}
@@ -262,17 +261,17 @@ namespace WC3d
 		}
 
 		internal override bool DrawCaption(BasicEffect aEffect, SpriteBatch aSpriteBatch,
-				SpriteFont aFont, Vector2 aPosition, float lScale, float aLeft)
+				SpriteFont aFont, Vector2 aPosition, float aScale, float aLeft)
 		{
 			if (!settings.ShowCaptions)
 				return false;
 			aSpriteBatch.Begin();
-			aPosition.Y -= aFont.MeasureString(caption).Y * lScale / 2;
-			aSpriteBatch.DrawString(aFont, caption, aPosition, settings.Color, 0, Vector2.Zero, lScale, SpriteEffects.None, 0);
+			aPosition.Y -= aFont.MeasureString(caption).Y * aScale / 2;
+			aSpriteBatch.DrawString(aFont, caption, aPosition, settings.Color, 0, Vector2.Zero, aScale, SpriteEffects.None, 0);
 			aSpriteBatch.End();
 			aEffect.LightingEnabled = false;
 			aEffect.DiffuseColor = this.Color.ToVector3();
-			Vector2 lSize = aFont.MeasureString(caption) * lScale;
+			Vector2 lSize = aFont.MeasureString(caption) * aScale;
 			aPosition.Y += lSize.Y;
 			Vector3 v1 = aEffect.GraphicsDevice.Viewport.Unproject(new Vector3(aPosition, 1f / 2f), aEffect.Projection, aEffect.View, aEffect.World);
 			Vector3 v2 = aEffect.GraphicsDevice.Viewport.Unproject(new Vector3(aPosition.X + lSize.X, aPosition.Y, 1f / 2f), aEffect.Projection, aEffect.View, aEffect.World);

@@ -32,7 +32,7 @@ namespace WC3d
 		{
 			aEffect.EnableDefaultLighting();
 			aEffect.DiffuseColor = Color.ToVector3();
-			aEffect.Alpha = (float)Color.A / (float)255;
+			aEffect.Alpha = Color.A / 255f;
 			RenderState RenderState = aEffect.GraphicsDevice.RenderState;
 			RenderState.FillMode = FillMode.Solid;
 			RenderState.CullMode = CullMode.CullCounterClockwiseFace;
@@ -65,7 +65,7 @@ namespace WC3d
 			aEffect.End();
 		}
 
-		internal virtual bool DrawCaption(BasicEffect aEffect, SpriteBatch aSpriteBatch, SpriteFont aFont, Vector2 aPosition, float lScale, float aLeft)
+		internal virtual bool DrawCaption(BasicEffect aEffect, SpriteBatch aSpriteBatch, SpriteFont aFont, Vector2 aPosition, float aScale, float aLeft)
 		{
 			return false;
 		}
