@@ -30,11 +30,11 @@ namespace WC3d {
 
 		public static float GetScaleStep(float aLength, int aStepsCount) {
 			double div = aLength / aStepsCount;
-			double ln_res = Math.Ceiling(Math.Log10(div));
-			double delimitel = 4;
-			while (Math.Pow(10, ln_res) / delimitel < div)
-				delimitel = delimitel / 2;
-			return (float)Math.Pow(10, ln_res) / (float)delimitel;
+			double exponent = Math.Ceiling(Math.Log10(div));
+			double divisor = 4;
+			while (Math.Pow(10, exponent) / divisor < div)
+				divisor = divisor / 2;
+			return (float)Math.Pow(10, exponent) / (float)divisor;
 		}
 
 		public abstract void BuildLineVertices();
