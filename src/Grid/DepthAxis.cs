@@ -63,10 +63,10 @@ namespace WC3d {
 			float LabelsWidth = 0;
 			for (int i = 1; i < linesVertices.Length; i += 2) {
 				Vector3 ScreenPos = aSpriteBatch.GraphicsDevice.Viewport.Project(linesVertices[i].Position, aEffect.Projection, aEffect.View, aEffect.World);
-				string Caption = (-linesVertices[i].Position.Y * Grid.scaleFactor).ToString();
-				Vector2 LabelSize = Grid.Font.MeasureString(Caption);
+				string Label = (-linesVertices[i].Position.Y * Grid.scaleFactor).ToString();
+				Vector2 LabelSize = Grid.Font.MeasureString(Label);
 				LabelsWidth = Math.Max(LabelsWidth, LabelSize.X);
-				aSpriteBatch.DrawString(Grid.Font, Caption, new Vector2(ScreenPos.X - LabelSize.X - SpaceWidth, ScreenPos.Y - LabelSize.Y / 2), Grid.Settings.FontColor);
+				aSpriteBatch.DrawString(Grid.Font, Label, new Vector2(ScreenPos.X - LabelSize.X - SpaceWidth, ScreenPos.Y - LabelSize.Y / 2), Grid.Settings.FontColor);
 			}
 			LabelsWidth += (SpaceWidth * 2);
 			Vector3 AxisProjection = aEffect.GraphicsDevice.Viewport.Project(new Vector3(Grid.DiameterAxis.Width / 2 / Grid.scaleFactor, -Bottom / 2 / Grid.scaleFactor, 0), aEffect.Projection, aEffect.View, aEffect.World);

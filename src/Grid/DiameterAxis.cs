@@ -51,9 +51,9 @@ namespace WC3d {
 			Vector2 spaceSize = Grid.Font.MeasureString(" ");
 			for (int i = 0; i < linesVertices.Length; i += 2) {
 				Vector3 ScreenPos = aSpriteBatch.GraphicsDevice.Viewport.Project(linesVertices[i].Position, aEffect.Projection, aEffect.View, aEffect.World);
-				string Caption = Math.Abs(linesVertices[i].Position.X * Grid.scaleFactor).ToString();
-				Vector2 LabelSize = Grid.Font.MeasureString(Caption);
-				aSpriteBatch.DrawString(Grid.Font, Caption, new Vector2(ScreenPos.X - LabelSize.X / 2, ScreenPos.Y - LabelSize.Y * 1.5f), Grid.Settings.FontColor);
+				string Label = Math.Abs(linesVertices[i].Position.X * Grid.scaleFactor).ToString();
+				Vector2 LabelSize = Grid.Font.MeasureString(Label);
+				aSpriteBatch.DrawString(Grid.Font, Label, new Vector2(ScreenPos.X - LabelSize.X / 2, ScreenPos.Y - LabelSize.Y * 1.5f), Grid.Settings.FontColor);
 			}
 			Vector3 AxisProjection = aEffect.GraphicsDevice.Viewport.Project(new Vector3(0, 0, 0), aEffect.Projection, aEffect.View, aEffect.World);
 			Vector2 AxisCaptionSize = Grid.Font.MeasureString(Caption);
