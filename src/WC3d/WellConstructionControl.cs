@@ -165,7 +165,6 @@ namespace WC3d
         List<CustomPrimitive> assistedElements = new List<CustomPrimitive>();
         List<Lithology> lithologies = new List<Lithology>();
         bool redraw = true;
-        Matrix InitialWordMatrix;
         float scale = 1.0f;
 
         float maxOD;
